@@ -37,6 +37,15 @@ namespace Renderers
         /// scores and matched IDs.
         /// </summary>
         private string key = "";
+        /// <summary>
+        /// Report type IDs that the renderer supports, and the report each one produces.
+        /// </summary>
+        private static readonly Dictionary<int, InternalReportType> ReportType = new Dictionary<int, InternalReportType>
+        {
+            { 1, InternalReportType.Simple },
+            { 2, InternalReportType.Comparison },
+            { 3, InternalReportType.ScoringMatrix }
+        };
 
         #endregion
         /// <summary>
@@ -71,6 +80,7 @@ namespace Renderers
                 foreach (var k in reportOutput.ProjectKeys)
                 {
                     key = k;
+                    outputFile = "";
                     // New events for each key, so a signal from the previous pass cannot release
                     // this one.
                     htmlLoadDone = new ManualResetEvent(false);
@@ -108,7 +118,7 @@ namespace Renderers
                 htmlParseDone.Set();
                 LastError = ex.Message;
             }
-            // The path of the last file written, or an empty string if no file was written.
+            // The path of the file that the last pass wrote, or an empty string if it wrote none.
             return outputFile;
         }
 
