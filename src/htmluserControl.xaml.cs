@@ -109,6 +109,11 @@ namespace Renderers
                             break;
                         }
                     }
+                    // Release this pass's browser and events before the next key.
+                    stackPanelBrowser.Children.Remove(browser);
+                    browser.Dispose();
+                    htmlLoadDone.Dispose();
+                    htmlParseDone.Dispose();
                 }                
             }
             catch (Exception ex)
@@ -136,18 +141,18 @@ namespace Renderers
                 LastError = "Unsupported report type of ID: " + reportOutput.ReportTypeId;
                 return;
             }
-            // The generators change the loaded DOM in place. Their bool result is not checked
-            // here, so a failed generator still leads to a file being written.
+            // The generators change the loaded DOM in place. A generator that fails has set
+            // LastError, and no file is written.
             switch (ReportType[reportOutput.ReportTypeId])
             {
                 case InternalReportType.Simple:
-                    GenerateSimpleReport(doc);
+                    if (!GenerateSimpleReport(doc)) return;
                     break;
                 case InternalReportType.Comparison:
-                    GenerateComparisonReport(doc);
+                    if (!GenerateComparisonReport(doc)) return;
                     break;
                 case InternalReportType.ScoringMatrix:
-                    GenerateMatrixReport(doc);
+                    if (!GenerateMatrixReport(doc)) return;
                     break;
             }
 
