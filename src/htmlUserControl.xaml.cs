@@ -146,13 +146,22 @@ namespace Renderers
             switch (ReportType[reportOutput.ReportTypeId])
             {
                 case InternalReportType.Simple:
-                    if (!GenerateSimpleReport(doc)) return;
+                    if (!GenerateSimpleReport(doc))
+                    {
+                        return;
+                    }
                     break;
                 case InternalReportType.Comparison:
-                    if (!GenerateComparisonReport(doc)) return;
+                    if (!GenerateComparisonReport(doc))
+                    {
+                        return;
+                    }
                     break;
                 case InternalReportType.ScoringMatrix:
-                    if (!GenerateMatrixReport(doc)) return;
+                    if (!GenerateMatrixReport(doc))
+                    {
+                        return;
+                    }
                     break;
             }
 
